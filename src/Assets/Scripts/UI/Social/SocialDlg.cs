@@ -1,0 +1,18 @@
+using MMO.Client.Unity.Operations;
+using MMO.Client.Unity.Reseption;
+using MMO.DbProxy.World.User;
+using Reseption;
+using UI.Social.Group;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace UI.Social
+{
+	public class SocialDlg : MonoBehaviour
+	{
+		public void OnPressExit()
+		{
+			gameObject.SetActive(false);
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using Core.Weapon;
+
+namespace Assets.Scripts.LevelObjects.Interactors
+{
+	class InteractorMassHeal
+	{
+	}
+}

@@ -1,0 +1,12 @@
+using MMO.Client.Unity.Control.CameraContol;
+using UnityEngine;
+using Core.Weapon;
+
+namespace LevelObjects
+{
+	public class InteractorModuleRepair: InteractorView
+	{
+		WeaponView m_module;
+		ItemView m_owner;
+	}
+}
