@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Core;
 using EntryPoint;
 using LevelObjects;
-using MMO.Client.Unity.Effects;
 using MMO.Client.Unity.Reseption;
 using StaticData;
 using UnityEngine;

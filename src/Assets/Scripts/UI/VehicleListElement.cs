@@ -2,7 +2,6 @@ using Core;
 using LevelObjects;
 using MMO.Client.Unity;
 using MMO.Common.World.Rules;
-using Rules.GunGame;
 using StaticData;
 using UnityEngine;
 using UnityEngine.UI;

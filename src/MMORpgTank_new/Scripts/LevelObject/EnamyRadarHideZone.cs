@@ -1,5 +1,4 @@
 using MMO.Client.Unity;
-using MMO.Client.Unity.Control.CameraContol;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

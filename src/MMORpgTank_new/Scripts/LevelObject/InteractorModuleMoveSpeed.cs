@@ -1,5 +1,4 @@
 using Core.Weapon;
-using MMO.Client.Unity.Control.CameraContol;
 using UnityEngine;
 
 namespace LevelObjects

@@ -1,4 +1,3 @@
-using MMO.Client.Unity.Control.CameraContol;
 using UnityEngine;
 using Core.Weapon;
 

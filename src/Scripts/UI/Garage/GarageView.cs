@@ -106,6 +106,7 @@ namespace UI.Garage
 
         public void ShowVehicle(int vehicleId)
         {
+            m_selectVehicleId = vehicleId;
         }
 
         public bool IsActive(int iDbVhicleId)
@@ -152,6 +153,9 @@ namespace UI.Garage
                 else
                 {
                     m_root.ChangePreviewTank(m_selectVehicleId);
+                    m_tankRoleParams.CurrVehicle = StaticDb.Instance.vehicle[m_selectVehicleId];
+                    m_tankRoleParams.DiffVehicle = StaticDb.Instance.vehicle[m_root.SelectedVehicle];
+                    m_tankRoleParams.UpdateView();
                 }
                 m_oldSelectId = m_selectVehicleId;
                 if (this.IsActive(m_selectVehicleId))

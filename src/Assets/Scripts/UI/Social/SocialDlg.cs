@@ -1,8 +1,6 @@
 using MMO.Client.Unity.Operations;
 using MMO.Client.Unity.Reseption;
-using MMO.DbProxy.World.User;
 using Reseption;
-using UI.Social.Group;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,7 +6,6 @@ using LevelObjects;
 using MMO.Client.Unity;
 using MMO.Client.Unity.Operations;
 using MMO.Client.Unity.Reseption;
-using MMO.Client.Unity.ViewObjects;
 using MMO.Common;
 using MMO.Common.NetData;
 using MMO.Common.Operations;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using MMO.DbProxy.StaticData;
-using MMO.Client.Unity.Events;
 using MMO.Client.Unity.Operations;
 using MMO.Common;
 using MMO.Common.Operations;

@@ -1,0 +1,30 @@
+using UnityEngine;
+
+namespace UI
+{
+    /// <summary>
+    /// Диалог покупки золота.
+    /// </summary>
+    public class BuyCoinsDlg : MonoBehaviour
+    {
+        public void OnPressBuy(string strProduct)
+        {
+            Utils.IAP.Instance.TryBuy(strProduct);
+        }
+
+        public void OnPressClose()
+        {
+            Destroy(gameObject);
+        }
+    }
+}
+
+namespace UI.Arsenal
+{
+    /// <summary>
+    /// Страница арсенала.
+    /// </summary>
+    public class ArsenalView : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace UI
+{
+    public class TopPlayerViewItem : MonoBehaviour
+    {
+        public Text m_position;
+        public Text m_name;
+        public Text m_xp;
+    }
+}
