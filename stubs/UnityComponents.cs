@@ -8,13 +8,13 @@ namespace UnityEngine;
 public class Sprite : Object { }
 public class Shader : Object
 {
-    static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
+    static readonly Dictionary<string, int> s_ids = new();
     public static int PropertyToID(string name) { if (!s_ids.TryGetValue(name, out var id)) s_ids[name] = id = s_ids.Count + 1; return id; }
 }
 public class Material : Object
 {
-    readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
-    readonly Dictionary<int, Color> m_colors = new Dictionary<int, Color>();
+    readonly Dictionary<int, float> m_floats = new();
+    readonly Dictionary<int, Color> m_colors = new();
     public Shader shader { get; set; }
     public Material(Shader shader) { this.shader = shader; color = Color.white; }
     public Material(Material source)
@@ -84,10 +84,10 @@ public class Projector : Behaviour { }
 public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
 public class Animator : Behaviour
 {
-    readonly Dictionary<string, float> m_floats = new Dictionary<string, float>();
-    readonly Dictionary<string, int> m_ints = new Dictionary<string, int>();
-    readonly Dictionary<string, bool> m_bools = new Dictionary<string, bool>();
-    readonly Dictionary<int, float> m_layers = new Dictionary<int, float>();
+    readonly Dictionary<string, float> m_floats = new();
+    readonly Dictionary<string, int> m_ints = new();
+    readonly Dictionary<string, bool> m_bools = new();
+    readonly Dictionary<int, float> m_layers = new();
     [field: SerializeField] public AnimatorCullingMode cullingMode { get; set; }
     [field: SerializeField] public float speed { get; set; } = 1;
     public void SetInteger(string name, int value) => m_ints[name] = value;

@@ -42,7 +42,6 @@ public class Object
         else go.m_keep = true;
     }
     public static T FindObjectOfType<T>() where T : Object { foreach (var o in Engine.SceneObjects(typeof(T))) return (T)o; return null; }
-    public static Object FindObjectOfType(Type type) { foreach (var o in Engine.SceneObjects(type)) return o; return null; }
     public static T[] FindObjectsOfType<T>() where T : Object => Engine.SceneObjects(typeof(T)).ConvertAll(o => (T)o).ToArray();
 }
 
@@ -54,7 +53,7 @@ public class ScriptableObject : Object
 
 public sealed class GameObject : Object
 {
-    internal readonly List<Component> m_components = new List<Component>();
+    internal readonly List<Component> m_components = new();
     internal Transform m_transform;
     internal bool m_activeSelf = true, m_asset, m_keep, m_dying;
     public int layer { get; set; }
@@ -142,7 +141,6 @@ public class MonoBehaviour : Behaviour
     public void CancelInvoke(string methodName) => Engine.s_invokes.RemoveAll(i => i.b == (object)this && i.name == methodName);
     public bool IsInvoking() => Engine.s_invokes.Exists(i => i.b == (object)this);
     public bool IsInvoking(string methodName) => Engine.s_invokes.Exists(i => i.b == (object)this && i.name == methodName);
-    public static void print(object message) => Debug.Log(message);
 }
 
 public enum Space { World, Self }
@@ -152,7 +150,7 @@ public class Transform : Component, IEnumerable
     internal Vector3 m_lp, m_ls = Vector3.one;
     internal Quaternion m_lr = Quaternion.identity;
     internal Transform m_parent;
-    internal List<Transform> m_children = new List<Transform>();
+    internal List<Transform> m_children = new();
 
     public Vector3 localPosition { get => m_lp; set => m_lp = value; }
     public Quaternion localRotation { get => m_lr; set => m_lr = Quaternion.Normalize(value); }
@@ -207,7 +205,6 @@ public class Transform : Component, IEnumerable
         var l = m_parent.m_children; l.Remove(this); l.Insert(Mathf.Clamp(index, 0, l.Count), this);
     }
     public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-    public void SetAsFirstSibling() => SetSiblingIndex(0);
     public Transform Find(string n)
     {
         var t = this;
@@ -230,7 +227,6 @@ public class Transform : Component, IEnumerable
         return new Vector3(Div(v.x, m_ls.x), Div(v.y, m_ls.y), Div(v.z, m_ls.z));
     }
     public Vector3 TransformDirection(Vector3 d) => rotation * d;
-    public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
     public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
         position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
     public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
@@ -238,7 +234,6 @@ public class Transform : Component, IEnumerable
         if (relativeTo == Space.Self) localRotation = m_lr * Quaternion.Euler(eulers);
         else rotation = Quaternion.Euler(eulers) * rotation;
     }
-    public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
     public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
     public void LookAt(Vector3 worldPosition, Vector3 worldUp)
     {
@@ -268,7 +263,7 @@ public sealed class Coroutine : YieldInstruction
 {
     internal MonoBehaviour m_owner;
     internal IEnumerator m_root;
-    internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
+    internal readonly Stack<IEnumerator> m_stack = new();
     internal bool m_done;
     internal object m_wait;
     internal int m_waitFrame;
@@ -287,16 +282,11 @@ public sealed class RequireComponent : Attribute
     public RequireComponent(Type t0, Type t1, Type t2) { m_Type0 = t0; m_Type1 = t1; m_Type2 = t2; }
 }
 [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public abstract class PropertyAttribute : Attribute { }
-public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-public sealed class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() { height = 8; } public SpaceAttribute(float height) { this.height = height; } }
-public sealed class TextAreaAttribute : PropertyAttribute
-{
-    public readonly int minLines = 3, maxLines = 3;
-    public TextAreaAttribute() { }
-    public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
-}
+public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
+public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
+public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
+public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
 /// <summary>Stand-in extra: marks a static, parameterless method that builds the asset Resources.Load(path) returns.</summary>
 [AttributeUsage(AttributeTargets.Method)]
 public sealed class ResourceAssetAttribute : Attribute { public string Path { get; } public ResourceAssetAttribute(string path) { Path = path; } }

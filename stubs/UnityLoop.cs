@@ -14,19 +14,19 @@ public static class Engine
 {
     public static float FrameStep = 1f / 30f;
     /// <summary>Exceptions thrown by messages, coroutines and Invokes (Unity logs them and goes on); cleared by Reset.</summary>
-    public static readonly List<Exception> Exceptions = new List<Exception>();
+    public static readonly List<Exception> Exceptions = new();
     internal sealed class PendingInvoke { public MonoBehaviour b; public string name; public double due; }
     sealed class PendingDestroy { public Object o; public double due; }
     sealed class AssetScope : IDisposable { bool m_done; public void Dispose() { if (!m_done) { m_done = true; s_assetDepth--; } } }
 
-    static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>();
-    internal static readonly List<GameObject> s_roots = new List<GameObject>();
-    static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
-    static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-    internal static readonly List<PendingInvoke> s_invokes = new List<PendingInvoke>();
-    static readonly List<PendingDestroy> s_destroys = new List<PendingDestroy>();
-    static readonly List<List<MonoBehaviour>> s_defer = new List<List<MonoBehaviour>>();
-    static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
+    static readonly Dictionary<string, Action> s_scenes = new();
+    internal static readonly List<GameObject> s_roots = new();
+    static readonly List<MonoBehaviour> s_behaviours = new();
+    static readonly List<Coroutine> s_coroutines = new();
+    internal static readonly List<PendingInvoke> s_invokes = new();
+    static readonly List<PendingDestroy> s_destroys = new();
+    static readonly List<List<MonoBehaviour>> s_defer = new();
+    static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new();
     internal static int s_assetDepth;
     static bool s_inFrame, s_loading;
     static string s_pendingLevel;
@@ -403,14 +403,14 @@ public static class Engine
         public int GetHashCode(Object o) => o.m_id;
     }
     internal static bool IsSerialized(FieldInfo f) =>
-        (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsStatic && !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && IsSerializable(f.FieldType);
+        (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsStatic && !f.IsInitOnly && !f.IsLiteral && !f.IsDefined(typeof(NonSerializedAttribute), false) && IsSerializable(f.FieldType);
     static bool IsSerializable(Type t)
     {
         if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
         if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializable(t.GetElementType());
         if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializable(t.GetGenericArguments()[0]);
         if (t.Namespace != null && t.Namespace.StartsWith("System") || typeof(Delegate).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface) return false;
-        return t.IsSerializable || t.IsValueType && t.Namespace != null && t.Namespace.StartsWith("UnityEngine");
+        return t.IsDefined(typeof(SerializableAttribute), false) || t.IsValueType && t.Namespace != null && t.Namespace.StartsWith("UnityEngine");
     }
     static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
     {

@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine;
 
-public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+public enum RuntimePlatform { WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 public enum SystemLanguage
 {
@@ -44,8 +44,8 @@ public static class Time
 /// <summary>Input values are set by the host: SetAxis (stays until changed), PressButton (down during the next frame).</summary>
 public static class Input
 {
-    static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
-    static HashSet<string> s_pending = new HashSet<string>(), s_down = new HashSet<string>(), s_up = new HashSet<string>();
+    static readonly Dictionary<string, float> s_axes = new();
+    static HashSet<string> s_pending = new(), s_down = new(), s_up = new();
     public static void SetAxis(string name, float value) => s_axes[name] = value;
     public static void PressButton(string name) => s_pending.Add(name);
     public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0f;
@@ -53,7 +53,7 @@ public static class Input
     public static bool GetButton(string buttonName) => s_down.Contains(buttonName) || GetAxis(buttonName) != 0;
     public static bool GetButtonDown(string buttonName) => s_down.Contains(buttonName);
     public static bool GetButtonUp(string buttonName) => s_up.Contains(buttonName);
-    internal static void NextFrame() { s_up = s_down; s_down = s_pending; s_pending = new HashSet<string>(); }
+    internal static void NextFrame() { s_up = s_down; s_down = s_pending; s_pending = new(); }
     internal static void Clear() { s_axes.Clear(); s_pending.Clear(); s_down.Clear(); s_up.Clear(); }
 }
 
@@ -75,9 +75,8 @@ public static class Application
         get
         {
             var c = CultureInfo.CurrentUICulture;
-            if (c.Name.StartsWith("zh")) return c.Name.Contains("Hant") || c.Name.EndsWith("TW") || c.Name.EndsWith("HK") ? SystemLanguage.ChineseTraditional : SystemLanguage.ChineseSimplified;
-            var n = c.IsNeutralCulture || c.Parent == null ? c.EnglishName : c.Parent.EnglishName;
-            return Enum.TryParse(n.Split(' ')[0], out SystemLanguage l) ? l : SystemLanguage.Unknown;
+            var n = (c.IsNeutralCulture ? c : c.Parent).EnglishName.Split(' ')[0];
+            return Enum.TryParse(n, out SystemLanguage l) ? l : SystemLanguage.Unknown;
         }
     }
     /// <summary>UNITY_PERSISTENT_DATA, else &lt;cwd&gt;/PersistentData; created on demand. The setter is a stand-in extra for tests.</summary>
@@ -99,9 +98,9 @@ public static class PlayerPrefs
 {
     sealed class Store
     {
-        public Dictionary<string, int> Ints { get; set; } = new Dictionary<string, int>();
-        public Dictionary<string, float> Floats { get; set; } = new Dictionary<string, float>();
-        public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
+        public Dictionary<string, int> Ints { get; set; } = new();
+        public Dictionary<string, float> Floats { get; set; } = new();
+        public Dictionary<string, string> Strings { get; set; } = new();
     }
     static readonly JsonSerializerOptions s_json = new JsonSerializerOptions { WriteIndented = true, NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals };
     static Store s_store;
@@ -138,14 +137,9 @@ public static class Debug
 {
     static void Write(string prefix, object message) => Console.Error.WriteLine(prefix + (message?.ToString() ?? "Null"));
     public static void Log(object message) => Write("", message);
-    public static void Log(object message, Object context) => Write("", message);
     public static void LogWarning(object message) => Write("Warning: ", message);
-    public static void LogWarning(object message, Object context) => Write("Warning: ", message);
     public static void LogError(object message) => Write("Error: ", message);
-    public static void LogError(object message, Object context) => Write("Error: ", message);
     public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
-    public static void LogWarningFormat(string format, params object[] args) => Write("Warning: ", string.Format(format, args));
-    public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args));
     public static void LogException(Exception exception) => Write("Exception: ", exception);
     public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0, bool depthTest = true) { }
     public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0, bool depthTest = true) { }
@@ -165,7 +159,7 @@ public static class QualitySettings
     public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => s_level = Mathf.Clamp(index, 0, names.Length - 1);
 }
 
-public static class AudioListener { public static float volume { get; set; } = 1; public static bool pause { get; set; } }
+public static class AudioListener { public static float volume { get; set; } = 1; }
 
 public static class Screen
 {
@@ -177,7 +171,7 @@ public static class Screen
 /// <summary>Load(path) builds the asset with the static method marked [ResourceAsset(path)], once (in an asset scope).</summary>
 public static class Resources
 {
-    static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
+    static readonly Dictionary<string, Object> s_cache = new();
     public static Object Load(string path)
     {
         if (s_cache.TryGetValue(path, out var cached)) return cached;

@@ -25,7 +25,6 @@ public class Rigidbody : Component
 public class Collision
 {
     public Collider collider;
-    public Vector3 relativeVelocity;
     public GameObject gameObject => collider?.gameObject;
     public Transform transform => collider?.transform;
     public Rigidbody rigidbody => collider?.attachedRigidbody;
@@ -134,7 +133,8 @@ public class CharacterController : Collider
     public CollisionFlags collisionFlags { get; private set; }
     internal override Bounds LocalBox => new Bounds(center, new Vector3(radius * 2, Math.Max(height, radius * 2), radius * 2));
 
-    /// <summary>Moves by motion; the bottom of the controller stops on the ground plane y = 0.</summary>
+    /// <summary>Moves by motion; the bottom stops on the ground plane y = 0. Then sends OnControllerColliderHit
+    /// for each solid collider of another object that the controller touches.</summary>
     public CollisionFlags Move(Vector3 motion)
     {
         if (!enabled || !gameObject.activeInHierarchy)
@@ -150,6 +150,15 @@ public class CharacterController : Collider
         isGrounded = to.y + bottom <= 1e-3f;
         collisionFlags = isGrounded ? CollisionFlags.Below : CollisionFlags.None;
         velocity = Time.deltaTime > 0 ? (to - from) / Time.deltaTime : Vector3.zero;
+        var mine = bounds;
+        mine.extents += Vector3.one * skinWidth;
+        foreach (var c in Physics.Active())
+        {
+            if (c.isTrigger || c.gameObject == gameObject || !c.bounds.Intersects(mine)) continue;
+            var p = c.bounds.ClosestPoint(mine.center);
+            var hit = new ControllerColliderHit { controller = this, collider = c, point = p, normal = (mine.center - p).normalized, moveDirection = motion.normalized, moveLength = motion.magnitude };
+            foreach (var mb in GetComponents<MonoBehaviour>()) Engine.Send(mb, "OnControllerColliderHit", hit);
+        }
         return collisionFlags;
     }
     public bool SimpleMove(Vector3 speed)
@@ -167,9 +176,9 @@ public static class Physics
     public const int IgnoreRaycastLayer = 1 << 2, DefaultRaycastLayers = ~IgnoreRaycastLayer, AllLayers = ~0;
     public static bool queriesHitTriggers = true;
     public static Vector3 gravity = new Vector3(0, -9.81f, 0);
-    internal static readonly Dictionary<(int, int), (Collider, Collider)> s_pairs = new Dictionary<(int, int), (Collider, Collider)>();
+    internal static readonly Dictionary<(int, int), (Collider, Collider)> s_pairs = new();
 
-    static List<Collider> Active() => Engine.SceneObjects(typeof(Collider)).ConvertAll(o => (Collider)o).FindAll(c => c.enabled);
+    internal static List<Collider> Active() => Engine.SceneObjects(typeof(Collider)).ConvertAll(o => (Collider)o).FindAll(c => c.enabled);
 
     public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
         Raycast(new Ray(origin, direction), out _, maxDistance, layerMask);

@@ -11,7 +11,6 @@ namespace UnityEngine
         public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
         [field: SerializeField] public bool interactable { get; set; } = true;
         [field: SerializeField] public bool blocksRaycasts { get; set; } = true;
-        [field: SerializeField] public bool ignoreParentGroups { get; set; }
     }
 }
 
@@ -29,7 +28,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        readonly List<UnityAction> m_calls = new List<UnityAction>();
+        readonly List<UnityAction> m_calls = new();
         public void AddListener(UnityAction call) => m_calls.Add(call);
         public void RemoveListener(UnityAction call) => m_calls.Remove(call);
         public void RemoveAllListeners() => m_calls.Clear();
@@ -38,7 +37,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
+        readonly List<UnityAction<T0>> m_calls = new();
         public void AddListener(UnityAction<T0> call) => m_calls.Add(call);
         public void RemoveListener(UnityAction<T0> call) => m_calls.Remove(call);
         public void RemoveAllListeners() => m_calls.Clear();

@@ -69,7 +69,8 @@ namespace Assets.Resources
         static T BuildPlayer<T>(string strName) where T : LevelObjects.ItemView
         {
             var go = new GameObject(strName);
-            go.layer = 15;
+            // Свой игрок не перекрывает свои же лучи и выстрелы.
+            go.layer = typeof(T) == typeof(Player) ? 2 : 15;
             var controller = go.AddComponent<CharacterController>();
             controller.height = 2.0f;
             controller.radius = 1.5f;
@@ -134,6 +135,7 @@ namespace Assets.Resources
             effect.m_particles = new[] { flash };
             effect.m_sound = Child<SoundLooper>(effect.transform, "Sound");
             effect.m_sound.m_audio = effect.m_sound.gameObject.AddComponent<AudioSource>();
+            effect.m_sound.m_audio.clip = new AudioClip();
             effect.m_groundExplosion = BuildEffect("GroundExplosion", 2.0f);
             var bullet = StaticDb.Instance.bullet[record.bullet_id.Value];
             if (weapon.m_shootType == EWeaponShootType.ByRay)

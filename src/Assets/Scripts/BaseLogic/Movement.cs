@@ -89,7 +89,7 @@ namespace Core
 
         public void Update()
         {
-            if (m_controller == null)
+            if (m_controller == null || !m_controller.enabled)
                 return;
 
             float fDt = Time.deltaTime;

@@ -105,7 +105,7 @@ namespace UI
 				Debug.Log("Login FAULED, code:" + retCode.ToString());
 				if (h.Response.m_eLoginType == MMO.Common.Operations.ELoginType.ServerNotWork)
 				{
-					Invoke("RestartScene", 2.0f);
+					Invoke("OnPressRefrash", 2.0f);
 				}
 				else if (h.Response.m_eLoginType == MMO.Common.Operations.ELoginType.WrongVersion)
 				{
@@ -113,7 +113,7 @@ namespace UI
 				}
 				else
 				{
-					Invoke("RestartScene", 2.0f);
+					Invoke("OnPressRefrash", 2.0f);
 				}
 
 				string eventType = "guest";

@@ -9,8 +9,9 @@ namespace Build3D
     public class Camera3d : MonoBehaviour
     {
         public float m_distance = 8.0f;
-        public float m_height = 4.0f;
+        public float m_height = 3.0f;
         public float m_headHeight = 2.0f;
+        public float m_lookAhead = 20.0f;
 
         public Player Player { get; set; }
         public bool FirstPersonMode { get; set; }
@@ -30,7 +31,7 @@ namespace Build3D
             else
             {
                 camera.transform.position = target.position - target.forward * m_distance + Vector3.up * m_height;
-                camera.transform.LookAt(target.position + Vector3.up * m_headHeight);
+                camera.transform.LookAt(target.position + target.forward * m_lookAhead + Vector3.up);
             }
         }
     }
