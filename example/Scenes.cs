@@ -58,7 +58,13 @@ namespace Host
             MainCamera();
             var screen = SceneEditor.Create<SelectCharacterScreen>("SelectCharacterScreen");
             screen.m_garagePage = screen.m_garage.transform;
-            SceneEditor.Create<TopClansView>("TopClans", screen.m_clansDlg);
+            var clans = new GameObject("TopClans").AddComponent<TopClansView>();
+            clans.transform.SetParent(screen.m_clansDlg, false);
+            using (Engine.Assets())
+            {
+                clans.m_listItem = SceneEditor.Create<TopClansViewItem>("ClanItem");
+                clans.m_listItem.gameObject.AddComponent<Image>();
+            }
             screen.m_social.gameObject.AddComponent<UserInfoDlg>();
             SceneEditor.Fill(screen.m_social.GetComponent<UserInfoDlg>());
             Hide(screen.m_garage, screen.m_arsenal, screen.m_castomizePage, screen.m_buyWeaponsPage, screen.m_socialDlg,

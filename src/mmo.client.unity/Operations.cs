@@ -123,6 +123,7 @@ namespace MMO.Client.Unity.Operations
     {
         public static void SendRequest(Rc rc, string strGuid, bool bResult)
         {
+            rc.OnTaskAnswered();
             rc.SendOperation<OperationHandler<OperationResult>>("Cl2Rc_ServerQuestionResult",
                 new Cl2Rc_QuestionResultData { m_guid = strGuid, m_result = bResult }, null);
         }

@@ -29,7 +29,10 @@ namespace MMO.Client.Unity
 
         public void Connect(string address)
         {
-            Disconnect();
+            if (m_client != null)
+                m_client.Close();
+            m_writer = null;
+            m_requests.Clear();
             ChangeState(ERcConnectState.Connecting);
             var client = new TcpClient();
             m_client = client;

@@ -65,6 +65,8 @@ namespace MMO.Client.Unity.Reseption
     /// </summary>
     public class Rc : Peer
     {
+        bool m_bTaskShown;
+
         public static Rc Instance { get; private set; }
 
         public int AccountId { get; private set; }
@@ -107,8 +109,18 @@ namespace MMO.Client.Unity.Reseption
             AccountCreateSecondsTime = data.m_accountCreateSeconds;
             LoginTime = Time.time;
             Tasks = data.m_tasks ?? new List<Rc2Cl_QuestionTask>();
+            m_bTaskShown = Tasks.Count > 0;
             Group = null;
+            Top5Info = new Top5Info();
             OnAccountChanged(data);
+        }
+
+        /// <summary>
+        /// Ответ на задание отправлен: следующее покажут из очереди, если она не пуста.
+        /// </summary>
+        public void OnTaskAnswered()
+        {
+            m_bTaskShown = Tasks.Count > 0;
         }
 
         public void OnAccountChanged(AccountResponse data)
@@ -133,7 +145,9 @@ namespace MMO.Client.Unity.Reseption
                     break;
                 case "QuestionTask":
                     var task = Parse<Rc2Cl_QuestionTask>(data);
-                    if (OnServerQuestionTask != null)
+                    bool bShow = OnServerQuestionTask != null && !m_bTaskShown;
+                    m_bTaskShown = true;
+                    if (bShow)
                         OnServerQuestionTask(task);
                     else
                         Tasks.Add(task);
