@@ -193,7 +193,7 @@ namespace MMO.Client.Unity
 
         public static T Parse<T>(string data) where T : new()
         {
-            return data == null ? new T() : JsonSerializer.Deserialize<T>(data, StaticDb.JsonOptions);
+            return (data == null ? default(T) : JsonSerializer.Deserialize<T>(data, StaticDb.JsonOptions)) ?? new T();
         }
     }
 
