@@ -189,17 +189,17 @@ namespace Tests
             GameServer.Command("ask " + Rc.AccountId + " First?");
             GameServer.Command("ask " + Rc.AccountId + " Second?");
             var dlg = Find<SelectCharacterScreen>().m_serverQuestionDlg;
-            RunUntil(() => dlg.gameObject.activeSelf && dlg.m_message.text == "First?");
-            Engine.Run(0.3f);
+            RunUntil(() => dlg.gameObject.activeSelf && dlg.m_message.text == "First?" && Rc.Tasks.Count == 1);
+
+            dlg = Login(false).m_serverQuestionDlg;
+            Assert.True(dlg.gameObject.activeSelf);
+            Assert.Equal("First?", dlg.m_message.text);
             dlg.OnPressOk();
             Assert.Equal("Second?", dlg.m_message.text);
             dlg.OnPressCancel();
             Assert.False(dlg.gameObject.activeSelf);
-            RunUntil(() => GameServer.Command("answers").Contains(Rc.AccountId + " "));
-            Engine.Run(0.5f);
-            string answers = GameServer.Command("answers");
-            Assert.Matches(Rc.AccountId + " \\S+ yes First\\?", answers);
-            Assert.Matches(Rc.AccountId + " \\S+ no Second\\?", answers);
+            RunUntil(() => GameServer.Command("answers").Contains(" no Second?"));
+            Assert.Matches(Rc.AccountId + " \\S+ yes First\\?", GameServer.Command("answers"));
         }
 
         [Fact]
