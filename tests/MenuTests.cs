@@ -116,7 +116,7 @@ namespace Tests
             Assert.True(element.IsActive);
             element.SetSelected(true);
             Engine.Run(1.0f, false);
-            Assert.True(element.GetComponentInParent<Transform>().parent.GetComponentInChildren<TankView>().transform.localScale.x > 100);
+            Assert.True(element.GetComponentInChildren<TankView>().transform.localScale.x > 100);
 
             var item = new GameObject("Item").AddComponent<VehileListItem>();
             item.m_iDbVhicleId = 4;
