@@ -29,10 +29,7 @@ namespace MMO.Client.Unity
 
         public void Connect(string address)
         {
-            if (m_client != null)
-                m_client.Close();
-            m_writer = null;
-            m_requests.Clear();
+            Drop();
             ChangeState(ERcConnectState.Connecting);
             var client = new TcpClient();
             m_client = client;
@@ -59,11 +56,8 @@ namespace MMO.Client.Unity
 
         public void Disconnect()
         {
-            if (m_client == null)
-                return;
-            var client = m_client;
-            client.Close();
-            OnClosed(client);
+            if (m_client != null)
+                OnClosed(m_client);
         }
 
         /// <summary>
@@ -176,10 +170,20 @@ namespace MMO.Client.Unity
         {
             if (client != m_client)
                 return;
+            Drop();
+            ChangeState(ERcConnectState.Disconnected);
+        }
+
+        /// <summary>
+        /// Закрывает соединение и забывает ждущие ответа запросы.
+        /// </summary>
+        void Drop()
+        {
+            if (m_client != null)
+                m_client.Close();
             m_client = null;
             m_writer = null;
             m_requests.Clear();
-            ChangeState(ERcConnectState.Disconnected);
         }
 
         void ChangeState(ERcConnectState state)

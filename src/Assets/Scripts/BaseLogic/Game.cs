@@ -63,11 +63,8 @@ namespace Core
         public void Service()
         {
             NetGame.Service();
-            foreach (var item in m_items.Values)
-            {
-                if (item.IsMine)
-                    ((AvatarItem)item).Update();
-            }
+            foreach (AvatarItem item in m_items.Values)
+                item.Update();
         }
 
         void NetGame_OnChangeConnectState(ERcConnectState state)
