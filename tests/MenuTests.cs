@@ -89,6 +89,10 @@ namespace Tests
             Engine.Run(0.2f);
             Assert.True(garage.m_requiredLevelPanel.gameObject.activeSelf);
             Assert.Equal("3", garage.m_requiredLevelText.text);
+            screen.OnPressBack();
+            screen.OnPressGarage();
+            Engine.Run(0.2f);
+            Assert.NotNull(Child<Transform>(screen.m_tankPivot, "Tank3(Clone)"));
             Assert.Contains(Rc.AccountId + " " + Rc.UserName + " 200 20 0 0,2", GameServer.Command("accounts"));
         }
 
@@ -215,9 +219,6 @@ namespace Tests
             Assert.Equal(1000, Rc.Golds);
             Assert.DoesNotContain(Rc.Items, i => i.vehicle_id == 1);
 
-            screen.OnOpenGarage();
-            Engine.Run(0.1f);
-            screen.OnPressBack();
             var promo = Find<PromoBannersManager>();
             Assert.True(promo.m_bg.gameObject.activeSelf);
             Assert.True(promo.m_banners[0].gameObject.activeSelf);
@@ -225,6 +226,7 @@ namespace Tests
             Engine.Run(0.2f);
             Assert.True(screen.m_garagePage.gameObject.activeSelf);
             Assert.Equal("3", screen.m_garage.m_requiredLevelText.text);
+            Assert.NotNull(Child<Transform>(screen.m_tankPivot, "Tank3(Clone)"));
         }
 
         [Fact]

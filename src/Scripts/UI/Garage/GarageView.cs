@@ -98,10 +98,19 @@ namespace UI.Garage
 
         #region Methods
 
+        private void Awake()
+        {
+            m_selectVehicleId = Reseption.RcClient.Instance.Rc.SelectedVechicleId;
+        }
+
+        private void OnEnable()
+        {
+            m_oldSelectId = -1;
+        }
+
         private void Start()
         {
             m_requiredLevelPanel.gameObject.SetActive(false);
-            m_selectVehicleId = Reseption.RcClient.Instance.Rc.SelectedVechicleId;
         }
 
         public void ShowVehicle(int vehicleId)
