@@ -41,6 +41,16 @@ namespace Tests
         }
 
         [Fact]
+        public void CancelGoesBackToTheGarageAndNoLevelLoads()
+        {
+            Login().OnPressStartDeathmatch();
+            RunUntil(() => Application.loadedLevelName == "Lobby");
+            Find<Lobby>().OnCancelRequest();
+            Engine.Run(5.0f);
+            Assert.Equal("MechAngar", Application.loadedLevelName);
+        }
+
+        [Fact]
         public void FailedConnectionGoesBackToStart()
         {
             Login();

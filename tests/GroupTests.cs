@@ -22,6 +22,10 @@ namespace Tests
             var screen = Login();
             int iLeader;
             var leader = Other.Reception(out iLeader);
+            int iSecond;
+            var second = Other.Reception(out iSecond);
+            GameServer.Command("invite " + iLeader + " " + iSecond);
+            second.Call<OperationResult>("Cl2Rc_AddToGroupSuccess", new Cl2Rc_AccountData { m_accId = iLeader });
             GameServer.Command("invite " + iLeader + " " + Rc.AccountId);
             var box = Find<GroupRequestMessageBox>();
             RunUntil(() => box.m_canvasGroup.alpha == 1.0f && box.m_canvasGroup.interactable);
@@ -31,18 +35,20 @@ namespace Tests
             var dlg = Find<GroupDlg>();
             RunUntil(() => Rc.Group != null && dlg.m_canvasGroup.alpha == 1.0f);
             Assert.Equal("Player" + iLeader, dlg.m_arSlots[0].m_name.text);
-            Assert.Equal(Rc.UserName, dlg.m_arSlots[1].m_name.text);
-            Assert.True(dlg.m_arSlots[2].m_stateFree.gameObject.activeSelf);
+            Assert.Equal("Player" + iSecond, dlg.m_arSlots[1].m_name.text);
+            Assert.Equal(Rc.UserName, dlg.m_arSlots[2].m_name.text);
+            Assert.True(dlg.m_arSlots[3].m_stateFree.gameObject.activeSelf);
 
             screen.OnPressStartDeathmatch();
             screen.OnPressStartReady();
-            RunUntil(() => Rc.Group.Members[1].ready);
-            Assert.True(dlg.m_arSlots[1].m_stateReady.gameObject.activeSelf);
+            RunUntil(() => Rc.Group.Members[2].ready);
+            Assert.True(dlg.m_arSlots[2].m_stateReady.gameObject.activeSelf);
             Assert.Equal("MechAngar", Application.loadedLevelName);
 
             dlg.OnPressExitGroup();
             RunUntil(() => Rc.Group == null && dlg.m_canvasGroup.alpha == 0.0f);
             leader.Disconnect();
+            second.Disconnect();
         }
 
         [Fact]

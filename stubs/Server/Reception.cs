@@ -251,7 +251,8 @@ namespace Server
 			a.m_bReady = false;
 			a.m_group = inviter.m_group;
 			a.m_group.Add(a);
-			SendGroup(a.m_group, command, a.m_group);
+			SendGroup(a.m_group.Where(m => m != a), command, a.m_group);
+			SendGroup(new[] { a }, EGroupStateCommand.CreateGroup, a.m_group);
 			return Result(true);
 		}
 

@@ -140,6 +140,7 @@ namespace UI
 
         public void OnCancelRequest()
         {
+            Application.LoadLevel("MechAngar");
         }
 
         private void OnDestroy()
