@@ -185,6 +185,37 @@ namespace Tests
 
             rival.Disconnect();
             RunUntil(() => FindForeign("Rival") == null);
+
+            // Joining a running battle: the first player in Action with kills, seen in hand and in kill order.
+            var screen = Login();
+            var ace = Other.Game("Ace");
+            var filler = Other.Game("Filler");
+            KillBy(ace, "@bot");
+            KillBy(ace, "Filler");
+            screen.OnPressStartDeathmatch();
+            RunUntil(() => Find<Player>() != null && Find<Player>().State == EItemStates.Action, 25, ace, filler);
+            var first = FindForeign("Ace");
+            Assert.False(first.m_parachute.gameObject.activeSelf);
+            Assert.Same(first.View.m_activeWeapon.transform, first.ActiveWeapon.View.transform.parent);
+            Aim(Find<Player>(), Object.FindObjectsOfType<ForeignPlayer>().First(f => f.Item.IsServerAiUser));
+            Input.SetAxis("attack.z", 1.0f);
+            var list = Find<TeamListDlg>().m_myTeamList;
+            RunUntil(() => list.GetComponentsInChildren<InGameTeamListElement>().Any(e => e.m_kills.text == "1"), 20, ace, filler);
+            Input.SetAxis("attack.z", 0.0f);
+            Assert.Equal(new[] { "Ace", Rc.UserName }, list.GetComponentsInChildren<InGameTeamListElement>().Select(e => e.m_name.text));
+            ace.Disconnect();
+            filler.Disconnect();
+        }
+
+        static void KillBy(Other killer, string strTarget)
+        {
+            int iTarget = killer.Events.Where(e => e.StartsWith("ItemEnter ")).Select(e => MMO.Client.Unity.Peer.Parse<ItemData>(e.Substring(10)))
+                .Last(d => d.m_properties[ItemPropertiesName.Name].ToString() == strTarget).m_id;
+            for (float t = 0; !killer.Events.Any(e => e.StartsWith("Kill ") && e.Contains("\"" + strTarget + "\"")); t += 0.1f)
+            {
+                Assert.True(t < 20, "timed out");
+                killer.Call<OperationResult>("Cl2Sv_Attack", new AttackData { m_weaponId = 0, m_slot = 3, m_destId = iTarget, m_chunkId = 1 });
+            }
         }
 
         static ForeignPlayer FindForeign(string strName)

@@ -149,7 +149,7 @@ namespace MMO.Client.Unity
         /// <summary>
         /// Все свойства получены: сообщает подписчикам.
         /// </summary>
-        public void RaiseSetProperty()
+        public virtual void RaiseSetProperty()
         {
             if (SetProperty != null)
                 SetProperty(this);
@@ -231,6 +231,15 @@ namespace MMO.Client.Unity.Items
                 int iId = arWeapons != null && i < arWeapons.Length ? arWeapons[i] : -1;
                 Weapons[i] = iId < 0 ? null : new BaseWeapon(this, iId, i);
             }
+        }
+
+        /// <summary>
+        /// Вид создал оружие по свойствам: сообщает ему активное оружие.
+        /// </summary>
+        public override void RaiseSetProperty()
+        {
+            base.RaiseSetProperty();
+            if (onChangeActiveWeapon != null) onChangeActiveWeapon(ActiveWeaponId);
         }
 
         public override void OnServerEvent(string strName, string data)

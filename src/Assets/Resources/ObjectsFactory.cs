@@ -78,6 +78,7 @@ namespace Assets.Resources
             go.AddComponent<Rigidbody>().isKinematic = true;
             var view = go.AddComponent<T>();
             view.m_parachute = Child<Transform>(go.transform, "Parachute");
+            view.m_parachute.gameObject.SetActive(false);
             var foreign = view as ForeignPlayer;
             if (foreign != null)
                 foreign.m_charController = controller;

@@ -32,6 +32,7 @@ namespace UI
 			{
 				m_name.text = Game.Instance.LocalizeString(m_item.Name);
 				m_kills.text = avatar.KillsStats.ToString();
+				Kills = avatar.KillsStats;
 				m_death.text = avatar.DeathStats.ToString();
 				m_level.text = Game.Xp2LevelName(avatar.Xp);
 			}
