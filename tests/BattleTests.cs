@@ -211,11 +211,13 @@ namespace Tests
         {
             int iTarget = killer.Events.Where(e => e.StartsWith("ItemEnter ")).Select(e => MMO.Client.Unity.Peer.Parse<ItemData>(e.Substring(10)))
                 .Last(d => d.m_properties[ItemPropertiesName.Name].ToString() == strTarget).m_id;
-            for (float t = 0; !killer.Events.Any(e => e.StartsWith("Kill ") && e.Contains("\"" + strTarget + "\"")); t += 0.1f)
+            RunUntil(() =>
             {
-                Assert.True(t < 20, "timed out");
+                if (killer.Events.Any(e => e.StartsWith("Kill ") && e.Contains("\"" + strTarget + "\"")))
+                    return true;
                 killer.Call<OperationResult>("Cl2Sv_Attack", new AttackData { m_weaponId = 0, m_slot = 3, m_destId = iTarget, m_chunkId = 1 });
-            }
+                return false;
+            }, 20, killer);
         }
 
         static ForeignPlayer FindForeign(string strName)
