@@ -38,6 +38,15 @@ namespace Tests
 
             var names = Find<TeamListDlg>().m_myTeamList.GetComponentsInChildren<InGameTeamListElement>().Select(e => e.m_name.text);
             Assert.Equal(new[] { Rc.UserName }, names);
+
+            // Shown again while it still fades out: it ends fully shown.
+            var dlg = Find<TeamListDlg>();
+            dlg.Show(false);
+            Engine.Run(0.1f);
+            dlg.Show(true);
+            Engine.Run(1.5f);
+            Assert.True(dlg.gameObject.activeSelf);
+            Assert.Equal(1.0f, dlg.m_group.alpha);
         }
 
         [Fact]
@@ -87,6 +96,7 @@ namespace Tests
             Engine.Run(0.3f);
             Input.SetAxis("move.x", 0.0f);
             Assert.NotEqual(fYaw, player.transform.eulerAngles.y);
+            RunUntil(() => watcher.Events.Any(e => e.StartsWith("ItemLook")), 3, watcher);
 
             Input.PressButton("Jump");
             Engine.Run(0.2f, false);
@@ -231,8 +241,18 @@ namespace Tests
             var player = EnterBattle();
             Assert.NotNull(player.GetComponentInChildren<ShieldInteractorView>());
             RunUntil(() => player.GetComponentInChildren<ShieldInteractorView>() == null, 5);
-            Aim(player, Find<ForeignPlayer>());
+            var bot = Find<ForeignPlayer>();
+            Aim(player, bot);
             var bar = Find<LocalPlayerHpBar>();
+
+            // A wall between hides the player from the bot; a wall behind the bot does not.
+            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            wall.gameObject.layer = LayerMask.NameToLayer("MapCell");
+            wall.size = new Vector3(10.0f, 10.0f, 1.0f);
+            wall.transform.position = bot.transform.position + new Vector3(0.0f, 0.0f, -5.0f);
+            Engine.Run(3.0f);
+            Assert.Equal(1.0f, bar.m_progress.fillAmount);
+            wall.transform.position = bot.transform.position + new Vector3(0.0f, 0.0f, 5.0f);
             RunUntil(() => bar.m_progress.fillAmount < 1.0f, 10);
             Assert.Equal((float)player.Item.GetInt("hp") / player.Item.GetInt("hp.max"), bar.m_progress.fillAmount, 3);
         }

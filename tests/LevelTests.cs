@@ -44,10 +44,19 @@ namespace Tests
             Color start = RenderSettings.ambientGroundColor;
             Camera.main.transform.position = area.transform.position - new Vector3(0.0f, 0.0f, 25.0f);
             Engine.Run(3.0f, false);
-            Assert.Equal(area.m_color, RenderSettings.ambientGroundColor);
+            Assert.Equal(area.m_color.ToString(), RenderSettings.ambientGroundColor.ToString());
             Camera.main.transform.position = new Vector3(500.0f, 0.0f, 0.0f);
             Engine.Run(3.0f, false);
-            Assert.Equal(start, RenderSettings.ambientGroundColor);
+            Assert.Equal(start.ToString(), RenderSettings.ambientGroundColor.ToString());
+
+            // Switched off while tinted, then on again away from it: the first ambient comes back.
+            Camera.main.transform.position = area.transform.position - new Vector3(0.0f, 0.0f, 25.0f);
+            Engine.Run(3.0f, false);
+            area.gameObject.SetActive(false);
+            Camera.main.transform.position = new Vector3(500.0f, 0.0f, 0.0f);
+            area.gameObject.SetActive(true);
+            Engine.Run(3.0f, false);
+            Assert.Equal(start.ToString(), RenderSettings.ambientGroundColor.ToString());
         }
 
         [Fact]

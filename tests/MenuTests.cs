@@ -35,15 +35,12 @@ namespace Tests
         [Fact]
         public void ServerMessageWrongVersionAndNoRouter()
         {
-            GameServer.Message = "Servers work fine";
-            Start(() => Find<StartScreen>().m_serverWorksText.text == "Servers work fine");
-            GameServer.Message = "";
-
             GameServer.Dispose();
             try
             {
-                StartServer(MMO.Common.Operations.Login.PROTOCOL_ID + 1);
-                Start(() => Find<StartScreen>().m_versionErrorDlg.gameObject.activeSelf);
+                // The refused login keeps the start screen up, so the message is seen whichever answer comes first.
+                StartServer(MMO.Common.Operations.Login.PROTOCOL_ID + 1, "Servers work fine");
+                Start(() => Find<StartScreen>().m_versionErrorDlg.gameObject.activeSelf && Find<StartScreen>().m_serverWorksText.text == "Servers work fine");
                 GameServer.Dispose();
                 Start(() => Find<StartScreen>().m_wifiErrorDlg.gameObject.activeSelf);
                 Assert.Equal("Start", Application.loadedLevelName);

@@ -139,7 +139,7 @@ namespace Core
                     m_id = m_owner.Item.Id, m_position = Item.ToVec(m_vSentPos), m_rotation = m_fSentRotation, m_speed = CurrSpeed.magnitude
                 }, null);
             }
-            if (Vector3.Angle(m_vLook, m_vSentLook) > 2.0f)
+            if (m_vSentLook == Vector3.zero || Vector3.Angle(m_vLook, m_vSentLook) > 2.0f)
             {
                 m_fLastSendTime = Time.time;
                 m_vSentLook = m_vLook;

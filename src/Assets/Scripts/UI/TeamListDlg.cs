@@ -45,6 +45,7 @@ namespace UI
 			
 			m_enamyTeam.gameObject.SetActive(Game.Instance.Rules.HaveEnamyTeam);
 
+			StopAllCoroutines();
 			StartCoroutine(AnimateShow(bShow));
 
 			InGameTeamListElement [] arElements = GetComponentsInChildren<InGameTeamListElement>();

@@ -99,6 +99,8 @@ namespace Utils
             if (o == null)
                 return null;
             o.transform.SetParent(where, false);
+            o.transform.localPosition = Vector3.zero;
+            o.transform.localRotation = Quaternion.identity;
             o.InUse = true;
             o.gameObject.SetActive(true);
             return o;

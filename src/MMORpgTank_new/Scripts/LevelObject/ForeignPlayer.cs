@@ -152,6 +152,9 @@ namespace LevelObjects
             Item.PropertyChanged -= Item_PropertyChanged;
             Item.OnShowEmoji -= Item_OnShowEmoji;
             Item.onJump -= Item_OnJump;
+            var avatarItem = Item as AvatarItem;
+            avatarItem.onChangeWeapon -= Item_ChangeWepon;
+            avatarItem.onChangeActiveWeapon -= Item_ChangeActiveWeapon;
         }
 
         private void Item_PropertyChanged(Item item, string strName, object value)
@@ -200,6 +203,11 @@ namespace LevelObjects
                     m_weaponControllers[i].transform.parent = View.GetWeaponSlot(i).transform;
                     m_weaponControllers[i].transform.localPosition = Vector3.zero;
                     m_weaponControllers[i].transform.localRotation = Quaternion.identity;
+
+                    if(oldActiveWeaponId >= 0 && m_weaponControllers[i].Id == oldActiveWeaponId)
+                    {
+                        SetActiveWeapon(m_weaponControllers[i]);
+                    }
                     continue;
                 }
 

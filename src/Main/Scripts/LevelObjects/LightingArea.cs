@@ -21,6 +21,11 @@ namespace LevelObjects
 
         void OnDisable()
         {
+            if (m_bActive)
+            {
+                m_bActive = false;
+                RenderSettings.ambientGroundColor = m_startColor;
+            }
         }
 
         IEnumerator FillNewColor(Color c, bool bActive)

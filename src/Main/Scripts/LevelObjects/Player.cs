@@ -125,6 +125,7 @@ namespace LevelObjects
 		    Item.PropertyChanged -= Item_PropertyChanged;
 		    Item.SetProperty -= Item_SetProperty;
 		    Item.OnShowEmoji -= Item_OnShowEmoji;
+		    Item.onItemSynchPos -= Item_OnItemSynchPos;
 
 		    var avatarItem = this.Item as AvatarItem;
 		    avatarItem.onChangeWeapon -= Item_ChangeWepon;
@@ -198,13 +199,13 @@ namespace LevelObjects
             {
                 Item_PropertyChanged(item, "team", item.Property["team"]);
             }
-            else if (item.Property.ContainsKey("move_speed"))
+            if (item.Property.ContainsKey("move_speed"))
             {
                 System.Nullable<int> iMoveSpeed = Item.Property["move_speed"] as System.Nullable<int>;
 
                 MoveSpeed = iMoveSpeed.Value;
             }
-            else if (item.Property.ContainsKey("damage_mult"))
+            if (item.Property.ContainsKey("damage_mult"))
             {
                 System.Nullable<int> iDamageMult = Item.Property["damage_mult"] as System.Nullable<int>;
 
@@ -284,6 +285,11 @@ namespace LevelObjects
 					m_weaponControllers[i].transform.parent = View.GetWeaponSlot(i).transform;
 					m_weaponControllers[i].transform.localPosition = Vector3.zero;
 					m_weaponControllers[i].transform.localRotation = Quaternion.identity;
+
+                    if (iSaveWeaponId >= 0 && m_weaponControllers[i].Id == iSaveWeaponId)
+                    {
+                        SetActiveWeapon(m_weaponControllers[i]);
+                    }
 				}
 				else if(m_weaponControllers[i] != null)
 				{

@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Core;
 using Fabric.Answers;
 using MMO.Client.Unity;
@@ -91,6 +92,10 @@ namespace UI.Garage
                             Analytics.CustomEvent(eventName, data3);
                         }
                     }
+                    else
+                    {
+                        m_buyButton.gameObject.SetActive(true);
+                    }
                 });
         }
 
@@ -157,7 +162,7 @@ namespace UI.Garage
             {
                 if (!StaticDb.Instance.vehicle.ContainsKey(m_selectVehicleId))
                 {
-                    m_selectVehicleId = (int)StaticDb.Instance.vehicle.GetEnumerator().Current.Key;
+                    m_selectVehicleId = StaticDb.Instance.vehicle.Keys.First();
                 }
                 else
                 {

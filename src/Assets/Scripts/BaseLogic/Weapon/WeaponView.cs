@@ -84,7 +84,7 @@ namespace Core.Weapon
                 while (true)
                 {
                     transform.localPosition = Vector3.Lerp(Vector3.zero, offset,
-                        Mathf.PingPong(Time.time, m_animationTime));
+                        Mathf.PingPong(Time.time - startTime, m_animationTime) / m_animationTime);
                     if (!loop && Time.time - startTime > m_animationTime * 2)
                     {
                         break;

@@ -398,6 +398,11 @@ namespace UI
                 m_bShowOptions = false;
             }
 
+            if (m_currSelectedTankView == null)
+            {
+                return;
+            }
+
             m_idleAnimation += Time.deltaTime;
             if(m_idleAnimation > 5.0f)
             {

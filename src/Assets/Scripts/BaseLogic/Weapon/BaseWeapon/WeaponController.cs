@@ -214,6 +214,7 @@ namespace Core.Weapon
             {
                 m_shootDelayEffect.emissionRate = 0.0f;
                 Destroy(m_shootDelayEffect.gameObject, 2.0f);
+                m_shootDelayEffect = null;
             }
 
             if (m_shootType == EWeaponShootType.ByRay)
@@ -261,7 +262,10 @@ namespace Core.Weapon
                     Destroy(m_fireEffects.gameObject, 4.5f);
                 }
 
-                m_weaponView.PlayFireAnimation();
+                if (m_weaponView != null)
+                {
+                    m_weaponView.PlayFireAnimation();
+                }
             }
         }
 
@@ -320,7 +324,7 @@ namespace Core.Weapon
 
             if (m_activeOnlyInSuccessHit)
             {
-                Ray ray = new Ray(m_bulletSpawnPoint.position, m_bulletSpawnPoint.forward);
+                Ray ray = new Ray(m_bulletSpawnPoint.position, m_bulletSpawnPoint.lossyScale.z < 0 ? -m_bulletSpawnPoint.forward : m_bulletSpawnPoint.forward);
                 RaycastHit hitInfo;
                 if (!Physics.Raycast(ray, out hitInfo, m_traceDist, m_mask.value))
                 {
@@ -363,7 +367,10 @@ namespace Core.Weapon
                 }
 
                 m_fireEffects.BeginFire();
-                m_weaponView.BeginFire();
+                if (m_weaponView != null)
+                {
+                    m_weaponView.BeginFire();
+                }
             }
         }
 

@@ -88,7 +88,7 @@ namespace UI
                 itemTop5.m_xp.text = "-";
             }
 
-            if(Reseption.RcClient.Instance.Rc.Top5Info.RelativeTop.xp > 0) {
+            if(Reseption.RcClient.Instance.Rc.Top5Info.RelativeTop.xp > 0 || Reseption.RcClient.Instance.Rc.Top5Info.MyPos.xp > 0) {
                 if(Reseption.RcClient.Instance.Rc.Top5Info.RelativeTop.xp > 0)
                 {
                     m_itemsMyPos[0].m_position.text = Reseption.RcClient.Instance.Rc.Top5Info.RelativeTop.pos.ToString();

@@ -56,11 +56,12 @@ namespace LevelObjects
 
 				foreach (var view in list)
 				{
-					var vAttckPoint = m_owner.View.m_weaponSlots[0].transform.position - view.transform.position;
+					var vAttckPoint = view.transform.position;
 					vAttckPoint.y = m_owner.View.m_weaponSlots[0].transform.position.y;
 					Debug.DrawLine(m_owner.View.m_weaponSlots[0].transform.position, vAttckPoint);
 					var layer = 1 << LayerMask.NameToLayer("MapCell");
-					if (!Physics.Raycast(m_owner.View.m_weaponSlots[0].transform.position, vAttckPoint.normalized, vAttckPoint.magnitude, layer))
+					var vAttckDir = vAttckPoint - m_owner.View.m_weaponSlots[0].transform.position;
+					if (!Physics.Raycast(m_owner.View.m_weaponSlots[0].transform.position, vAttckDir.normalized, vAttckDir.magnitude, layer))
 					{
 						Attack(view.transform.position);
 						return;
