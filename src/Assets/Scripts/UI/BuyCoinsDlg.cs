@@ -18,13 +18,3 @@ namespace UI
         }
     }
 }
-
-namespace UI.Arsenal
-{
-    /// <summary>
-    /// Страница арсенала.
-    /// </summary>
-    public class ArsenalView : MonoBehaviour
-    {
-    }
-}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace UI.Arsenal
+{
+    /// <summary>
+    /// Страница арсенала.
+    /// </summary>
+    public class ArsenalView : MonoBehaviour
+    {
+    }
+}
