@@ -10,25 +10,10 @@ using MMO.Common;
 using MMO.Common.NetData;
 using MMO.Common.Operations;
 using UnityEngine.UI;
-using System.Collections.Generic;
 using Core.Weapon;
-using LevelObjects;
-using MMO.Client.Unity;
-using MMO.Client.Unity.Reseption;
-using MMO.Common;
-using MMO.Common.NetData;
-using MMO.Common.Operations;
 using Utils;
 using SA.Common.Pattern;
-using LevelObjects;
-using MMO.Client.Unity;
-using MMO.Common.Operations;
-using MMO.Common;
-using MMO.Client.Unity.Reseption;
-using Utils;
-using Core.Weapon;
 using UnityEngine.Advertisements;
-using MMO.Common.NetData;
 using UI.Social;
 
 namespace UI
