@@ -135,9 +135,7 @@ namespace LevelObjects
 		}
 		public Transform InstanceBullet(int iBulletId, Vector3 vPos, Quaternion qRol)
 		{
-			var newBullet = m_bulletsPool.Instantiate(m_bullets[iBulletId].GetComponent<Utils.ObjectInPool>(), vPos, qRol).transform;
-
-			return newBullet;
+			return m_bulletsPool.Instantiate(m_bullets[iBulletId].GetComponent<Utils.ObjectInPool>(), vPos, qRol).transform;
 		}
 
 		public Transform InstanceObject(string strName, Vector3 vPos)

@@ -193,7 +193,7 @@ namespace LevelObjects
 
             int oldActiveWeaponId = (Item as AvatarItem).ActiveWeaponId;
             ActiveWeapon = null;
-            var avatarItemWeap = (Item as ForeignItem) as AvatarItem;
+            var avatarItemWeap = Item as ForeignItem;
             for (int i = 0; i < avatarItemWeap.Weapons.Length; ++i)
             {
                 if(m_weaponControllers[i] == null && avatarItemWeap.Weapons[i] != null)
@@ -280,8 +280,7 @@ namespace LevelObjects
 
             if(Item.IsStaticPos == true)
             {
-                Rigidbody rigb = gameObject.GetComponent<Rigidbody>() as Rigidbody;
-                Destroy(rigb);
+                Destroy(gameObject.GetComponent<Rigidbody>());
             }
 
             UpdateHpView();

@@ -413,7 +413,7 @@ namespace LevelObjects
                     col.enabled = true;
                 }
 
-                Transform eff = Instantiate(Factory.Instance.m_respShieldEffect, this.transform.position, this.transform.rotation) as Transform;
+                Transform eff = Instantiate(Factory.Instance.m_respShieldEffect, this.transform.position, this.transform.rotation);
                 eff.parent = this.transform;
 				EntryPoint.AppEntry.DestroyGameObject(eff.gameObject, 5.0f);
                 
@@ -430,7 +430,7 @@ namespace LevelObjects
             System.Nullable<int> iHpMax = Item.Property["hp.max"] as System.Nullable<int>;
             System.Nullable<int> iHp = Item.Property["hp"] as System.Nullable<int>;
 
-            HpProgress = (float)iHp.Value / (float)iHpMax.Value;
+            HpProgress = (float)iHp.Value / iHpMax.Value;
 		}
 
 		void OnControllerColliderHit(ControllerColliderHit hit)
@@ -522,8 +522,6 @@ namespace LevelObjects
             float fMoveX = Joystick.GetValue("move").x;
             float fMoveY = Joystick.GetValue("move").y;
             
-            float fAttack1X = Joystick.GetValue("attack").x;
-            float fAttack1Y = Joystick.GetValue("attack").y;
             float fAttack1Z = Joystick.GetValue("attack").z;
             
             bSprintPressed |= (Joystick.GetValue("sprint").x > 0.0f);

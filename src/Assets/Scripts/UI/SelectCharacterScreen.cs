@@ -173,7 +173,7 @@ namespace UI
 
         public void OnShowOptionsDlg()
         {
-            m_optionsDlg = (Transform) Instantiate(m_optionsDlgPref);
+            m_optionsDlg = Instantiate(m_optionsDlgPref);
             m_optionsDlg.SetParent(this.transform, false);
             m_bShowOptions = true;
         }
@@ -264,7 +264,7 @@ namespace UI
                 }
 
                 if(bIsOneMemberReady) {
-                    Cl2Rc_GroupAction.SendRequest(Reseption.RcClient.Instance.Rc, global::MMO.Common.Operations.EGroupAction.START_BATTLE);
+                    Cl2Rc_GroupAction.SendRequest(Reseption.RcClient.Instance.Rc, EGroupAction.START_BATTLE);
                 }
             }
         }
@@ -283,7 +283,7 @@ namespace UI
 
         public void OnPressShowBuyGoldsDlg()
         {
-            var coinsDlg = (BuyCoinsDlg)Instantiate(m_buyGoldsDlgPref);
+            var coinsDlg = Instantiate(m_buyGoldsDlgPref);
             coinsDlg.transform.SetParent(this.transform, false);
         }
 

@@ -55,21 +55,19 @@ namespace Core.Weapon
 
         public void SetModuleActive(bool active)
         {
+            if (active)
             {
-                if (active)
+                foreach (var particle in m_arParticles)
                 {
-                    foreach (var particle in m_arParticles)
-                    {
-                        particle.gameObject.SetActive(true);
-                        particle.enableEmission = true;
-                    }
+                    particle.gameObject.SetActive(true);
+                    particle.enableEmission = true;
                 }
-                else
+            }
+            else
+            {
+                foreach (var particle in m_arParticles)
                 {
-                    foreach (var particle in m_arParticles)
-                    {
-                        particle.enableEmission = false;
-                    }
+                    particle.enableEmission = false;
                 }
             }
         }
@@ -96,7 +94,6 @@ namespace Core.Weapon
             if (m_animType == EWeaponAnimationType.SAW)
             {
                 Transform saw = m_animationElement.GetChild(0);
-                float startTime = Time.time;
                 while (true)
                 {
                     saw.localRotation = Quaternion.Euler(0, 0, -Time.time * m_animationTime);

@@ -469,11 +469,6 @@ namespace Core.Weapon
         private int TraiceBullet(Transform from, out int chunkId, out Vector3 hitPoint)
         {
             chunkId = 0;
-            Vector3 fwd = from.forward;
-            if (from.lossyScale.z < 0)
-            {
-                fwd = -fwd;
-            }
 
             Vector3 vRayFwd = (m_rayTraceEndPoint - from.position).normalized;
 
