@@ -112,7 +112,7 @@ namespace LevelObjects
 		    Core.Game.Instance.Rules.OnCreatePlayer(this);
 		}
 
-	    private void Item_OnItemSynchPos(ItemSynchPos obj)
+	    private void Item_OnItemSynchPos(ItemSynchPos synchPos)
 	    {
 	        
 	    }
@@ -142,9 +142,9 @@ namespace LevelObjects
                 System.Nullable<int> iId = value as System.Nullable<int>;
                 ChangeView(iId.Value);
 
-                StaticData.vehicle iVehicle = StaticDb.Instance.vehicle[iId.Value];
+                StaticData.vehicle vehicle = StaticDb.Instance.vehicle[iId.Value];
 
-                MoveSpeed = (int)Lerp(1.0f, 8.0f, iVehicle.speed.Value / 100.0f);
+                MoveSpeed = (int)Lerp(1.0f, 8.0f, vehicle.speed.Value / 100.0f);
             }
             else if (name == "team")
             {
@@ -190,9 +190,9 @@ namespace LevelObjects
                 ChangeView(iId.Value);
 
 
-                StaticData.vehicle iVehicle = StaticDb.Instance.vehicle[iId.Value];
+                StaticData.vehicle vehicle = StaticDb.Instance.vehicle[iId.Value];
 
-                MoveSpeed = (int)Lerp(1.0f, 8.0f, iVehicle.speed.Value / 100.0f);
+                MoveSpeed = (int)Lerp(1.0f, 8.0f, vehicle.speed.Value / 100.0f);
             }
 
             if (item.Property.ContainsKey("team"))
@@ -319,7 +319,7 @@ namespace LevelObjects
 
             if (ActiveWeapon == null)
             {
-                SetActiveWeapon(m_weaponControllers[3]);
+                SetActiveWeapon(m_weaponControllers[(int)ESlotType.AUTO1]);
             }
 		}
 

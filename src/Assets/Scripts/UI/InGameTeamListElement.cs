@@ -67,9 +67,9 @@ namespace UI
 				OnLocalPlayerChangeTeam();
 		}
 
-		void OnSetProperty(MMO.Client.Unity.Item obj)
+		void OnSetProperty(MMO.Client.Unity.Item item)
 		{
-			if (obj.IsServerAiUser)
+			if (item.IsServerAiUser)
 				Destroy(gameObject);
 		}
 

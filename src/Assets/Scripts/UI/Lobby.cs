@@ -128,7 +128,7 @@ namespace UI
             });
         }
 
-        private void Responce_UpdateGameServersInfo(IOperationHandler arg1, EOpRet arg2)
+        private void Responce_UpdateGameServersInfo(IOperationHandler handler, EOpRet ret)
         {
             if (!FromCustomGame)
             {
@@ -195,18 +195,18 @@ namespace UI
             if (FromCustomGame)
                 return;
 
-            var op = DateTime.Now - m_startTime;
-            if (op.Minutes == 0)
+            var elapsed = DateTime.Now - m_startTime;
+            if (elapsed.Minutes == 0)
                 m_findGameTimer.text = "00";
-            else if (op.Minutes < 10)
-                m_findGameTimer.text = "0" + op.Minutes.ToString();
+            else if (elapsed.Minutes < 10)
+                m_findGameTimer.text = "0" + elapsed.Minutes.ToString();
             else
-                m_findGameTimer.text = op.Minutes.ToString();
+                m_findGameTimer.text = elapsed.Minutes.ToString();
 
-            if (op.Seconds < 10)
-                m_findGameTimer.text += ":0" + op.Seconds.ToString();
+            if (elapsed.Seconds < 10)
+                m_findGameTimer.text += ":0" + elapsed.Seconds.ToString();
             else
-                m_findGameTimer.text += ":" + op.Seconds.ToString();
+                m_findGameTimer.text += ":" + elapsed.Seconds.ToString();
 
 
         }

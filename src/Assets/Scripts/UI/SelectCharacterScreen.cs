@@ -217,7 +217,7 @@ namespace UI
 
         public void OnChangeGroupState(Rc2Cl_ChangeGroupState data)
         {
-            if(data.m_state == 6)
+            if(data.m_state == (int)EGroupStateCommand.StartBattle)
             {
                 Application.LoadLevel("Lobby");
             }

@@ -21,9 +21,9 @@ namespace UI.Clan
             Cl2Rc_GetTopClans.SendRequest(Reseption.RcClient.Instance.Rc, Responce_GetTopClans);
         }
 
-        private void Responce_GetTopClans(IOperationHandler arg1, EOpRet arg2)
+        private void Responce_GetTopClans(IOperationHandler handler, EOpRet ret)
         {
-            if (arg2 != EOpRet.Success)
+            if (ret != EOpRet.Success)
                 return;
 
             for (var a = 0; a < transform.childCount; a++)
